@@ -12,7 +12,7 @@ using Plugin.Connectivity.Abstractions;
 using Polly;
 using Refit;
 using Xamarin.Essentials;
-using Config = CalvoLia.Helpers.Config;
+using Config = CalvoLia.Config;
 
 namespace CalvoLia.Services
 {

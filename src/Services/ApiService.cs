@@ -4,7 +4,7 @@ using Fusillade;
 using ModernHttpClient;
 using Refit;
 
-using Config = CalvoLia.Helpers.Config;
+using Config = CalvoLia.Config;
 
 namespace CalvoLia.Services
 {

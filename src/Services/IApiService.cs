@@ -7,6 +7,6 @@ namespace CalvoLia.Services
     /// </summary>
     public interface IApiService<T>
     {
-        T GetApi(Priority priority);
+        T GetApi(Priority priority = Priority.UserInitiated);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using CalvoLia.Vistas;
 using Prism.AppModel;
 using Prism.Commands;
 using Prism.Ioc;
@@ -704,7 +703,7 @@ namespace CalvoLia.ViewModels
             {
                 // The choice is recognised by comparing display names, so a name change in
                 // AppResources alters what gets stored.
-                if(colorSeleccionado.nombre == AppResources.Color)
+                if(colorSeleccionado.nombre == AppResources.Colorminus)
                 {
                     Preferences.Set("prefColor", true);
                 }

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using Prism.AppModel;
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

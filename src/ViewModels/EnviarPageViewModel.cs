@@ -10,7 +10,6 @@ using Acr.UserDialogs;
 using CalvoLia.Models;
 using CalvoLia.Resx;
 using CalvoLia.Services;
-using CalvoLia.Utils;
 using Newtonsoft.Json;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 using Prism.AppModel;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using CalvoLia.Misc;
 using CalvoLia.Models;
 using CalvoLia.Resx;
 
@@ -607,7 +606,7 @@ namespace CalvoLia.ViewModels
         /// On success, the configuration is parsed and applied straight away through
         /// AjustesConfiguracion.
         /// </summary>
-        public async Task GetConfiguracion()
+        public async Task GetConfiguracion(int reintentos = 1)
         {
             var dom = new Dominio();
 
@@ -624,12 +623,11 @@ namespace CalvoLia.ViewModels
             }
             else
             {
-                // The loop runs once. Each failed response calls GetConfiguracion again, and the
+                // The loop runs once: the nested call retries without retries of its own, and the
                 // toast appears only after that nested call returns.
-                var reintentos = 1;
                 for (int i = 0; i < reintentos; i++)
                 {
-                    await GetConfiguracion();
+                    await GetConfiguracion(0);
                     if (reintentos == 1)
                     {
                         _userDialogs.Toast(AppResources.NoConfiguracion, TimeSpan.FromSeconds(1));

@@ -2,7 +2,6 @@ using CalvoLia.Models;
 using CalvoLia.Resx;
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using CalvoLia.Models;
 using CalvoLia.Resx;
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,10 +1,8 @@
 using CalvoLia.Models;
 using Prism.Commands;
-using Prism.Services;
 using System.Net.Http;
 using Xamarin.Forms;
 using Prism.Navigation;
-using Prism.Services.Dialogs;
 using Prism.Mvvm;
 using Xamarin.Essentials;
 

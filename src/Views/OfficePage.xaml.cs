@@ -1,9 +1,6 @@
 using Prism;
-using Prism.Logging;
-using Prism.Modularity;
 using Prism.Mvvm;
 using Prism.Navigation;
-using Prism.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -19,14 +16,26 @@ namespace CalvoLia.Views
 			InitializeComponent();
         }  
     }
+}
 
+namespace CalvoLia.Custom
+{
     /// <summary>
-    /// Declares no members of its own; any PDF-specific display must come from platform renderers
-    /// registered for this type.
+    /// A web view whose address is bound through Uri; setting it shows that address.
     /// </summary>
-    public class PdfWebView : WebView
+    public class CustomWebView : WebView
     {
-        public PdfWebView() : base()
+        public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(string),
+            typeof(CustomWebView), propertyChanged: (bindable, oldValue, newValue) =>
+                ((CustomWebView)bindable).Source = (string)newValue);
+
+        public string Uri
+        {
+            get => (string)GetValue(UriProperty);
+            set => SetValue(UriProperty, value);
+        }
+
+        public CustomWebView() : base()
         {
         }
     }

@@ -15,7 +15,7 @@ namespace Refit.Implementation
     [QuaviRo.Preserve]
     [global::System.Reflection.Obfuscation(Exclude=true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    internal static class Generated
+    internal static class GeneratedCalvoLia
     {
     /// <summary>
     /// Refit creates this private class through the Generated container. App code only ever uses it
