@@ -483,13 +483,14 @@ namespace CalvoLia.ViewModels
             if (ConfigGeneral.puntosCalificacion.Count > 0)
             {
                 comportamientoHabilitado = true;
-                // All five leaves are reset to outlined first, so a lower rating on reload leaves
-                // no solid leaves behind from the earlier one.
+                // All five leaves are reset to outlined first, and the all-points text hidden, so a
+                // lower rating on reload leaves nothing behind from the earlier one.
                 hoja1 = "leafRegular.png";
                 hoja2 = "leafRegular.png";
                 hoja3 = "leafRegular.png";
                 hoja4 = "leafRegular.png";
                 hoja5 = "leafRegular.png";
+                todosPuntos = false;
                 if (ConfigGeneral.calificacion >= 1)
                 {
                     hoja1 = "leafSolid.png";

@@ -90,10 +90,13 @@ namespace CalvoLia.Phone
 
         public void HideLoading() => _cargando = null;
 
+        /// <summary>An alert is shown and the user taps its button once the app's current work is done.</summary>
         public Task AlertAsync(string message, string title = null, string okText = null)
         {
             Mensaje("Alerta: " + title + ": " + message + " [" + okText + "]");
-            return Task.CompletedTask;
+            var cerrada = new TaskCompletionSource<bool>();
+            _hilo.Post(_ => cerrada.SetResult(false), null);
+            return cerrada.Task;
         }
 
         public async Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null)
@@ -105,7 +108,7 @@ namespace CalvoLia.Phone
         void AlMostrarAlerta(Page pagina, AlertArguments alerta)
         {
             Mensaje("Alerta: " + alerta.Title + ": " + alerta.Message + " [" + alerta.Cancel + "]");
-            alerta.SetResult(false);
+            _hilo.Post(_ => alerta.SetResult(false), null);
         }
 
         void AlAbrirArchivo(string ruta) => Mensaje("Visor: abierto " + ruta);
