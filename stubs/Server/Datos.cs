@@ -81,40 +81,4 @@ namespace CalvoLia.Server
         public byte[] datos { get; set; }
         public bool protegido { get; set; }
     }
-
-    // Bodies as the app sends them (read without regard to case).
-    public class Dominio
-    {
-        public string Id { get; set; }
-        public int Tipo { get; set; }
-    }
-
-    public class Login
-    {
-        public string Usuario { get; set; }
-        public string Password { get; set; }
-        public string Llave { get; set; }
-    }
-
-    public class DatosTrabajo
-    {
-        public string dominio { get; set; }
-        public string nombreTrabajo { get; set; }
-        public long indiceTamPapel { get; set; }
-        public string rutaArchivo { get; set; }
-        public bool color { get; set; }
-        public int duplex { get; set; }
-        public int paginaInicial { get; set; }
-        public int paginaFinal { get; set; }
-    }
-
-    public class Impresion
-    {
-        public string qr { get; set; }
-        public List<long> trabajos { get; set; }
-        public bool convertirBN { get; set; }
-        public bool convertirDuplex { get; set; }
-        public int copias { get; set; }
-        public string dominio { get; set; }
-    }
 }

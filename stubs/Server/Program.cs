@@ -2,7 +2,9 @@
 // its data from datos.json beside it (or --datos <file>), its state in memory.
 using System;
 using System.IO;
+using System.Text.Json.Serialization;
 using System.Threading.Tasks;
+using CalvoLia.Models;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -19,7 +21,11 @@ namespace CalvoLia.Server
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+            builder.Services.ConfigureHttpJsonOptions(o =>
+            {
+                o.SerializerOptions.PropertyNamingPolicy = null;
+                o.SerializerOptions.Converters.Add(new JsonStringEnumConverter());
+            });
             var app = builder.Build();
             var servidor = new Servidor(Servidor.Cargar(app.Configuration["datos"] ?? Path.Combine(AppContext.BaseDirectory, "datos.json")));
 

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using CalvoLia.Models;
 
 namespace CalvoLia.Server
 {

@@ -1,8 +1,8 @@
 using System.Linq;
 using System.Net;
 using System.Text;
-using Dominio = CalvoLia.Models.Dominio;
-using CalvoLia.Server;
+using CalvoLia.ViewModels;
+using Pdf = CalvoLia.Server.Pdf;
 using CalvoLia.Services;
 using Plugin.Connectivity;
 using Xamarin.Essentials;
@@ -118,7 +118,7 @@ namespace CalvoLia.Tests
         public void ApiManager_SinRedInalcanzableY401()
         {
             using var e = new Entorno();
-            var dominio = new Dominio { Id = "LOC-BIBLIO" };
+            var dominio = Utilidades.ObtenerDominio();
             Preferences.Set("autorizado", true);
             var respuesta = new ApiManager(new ApiService<IWebApi>(e.Url)).GetTrabajos(dominio, "token-falso").Result;
             Assert.Equal(HttpStatusCode.Unauthorized, respuesta.StatusCode);
@@ -131,7 +131,7 @@ namespace CalvoLia.Tests
 
             var sinRed = new ApiManager(new ApiService<IWebApi>(e.Url));
             CrossConnectivity.Current.IsConnected = false;
-            var desconectado = sinRed.PostQrLogin(new Dominio { Id = Entorno.QrSitio }).Result;
+            var desconectado = sinRed.PostQrLogin(dominio).Result;
             Assert.Equal((HttpStatusCode.BadRequest, "No hay conexión con el servidor"), (desconectado.StatusCode, desconectado.Content.ReadAsStringAsync().Result));
             Assert.Contains("Aviso breve: No hay conexión con el servidor", e.Telefono.Pantalla());
         }
