@@ -1,6 +1,7 @@
 // Plain stand-in for the print-management server: the data it starts from (datos.json) and what it holds in memory.
 using System;
 using System.Collections.Generic;
+using CalvoLia.Models;
 
 namespace CalvoLia.Server
 {
@@ -48,13 +49,6 @@ namespace CalvoLia.Server
         public int escaner { get; set; }
         public bool bloqueoImpresion { get; set; }
         public bool bloqueoUsuario { get; set; }
-    }
-
-    public class TamPapel
-    {
-        public string nombre { get; set; }
-        public int orden { get; set; }
-        public long indiceTamPapel { get; set; }
     }
 
     /// <summary>A job: pending until printed; printed ones make the user's history.</summary>
