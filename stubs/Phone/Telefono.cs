@@ -86,7 +86,7 @@ namespace CalvoLia.Phone
 
         public void Toast(string message, TimeSpan? dismissTimer = null) => Mensaje("Aviso breve: " + message);
 
-        public void ShowLoading(string title = null) => _cargando = title ?? "";
+        public void ShowLoading(string title = null) => Mensaje("Cargando: " + (_cargando = title ?? ""));
 
         public void HideLoading() => _cargando = null;
 
@@ -276,12 +276,14 @@ namespace CalvoLia.Phone
         public string Pantalla() => _hilo.Invocar(() =>
         {
             var texto = Recorrer();
+            var cargando = _cargando == null ? null : "Cargando: " + _cargando;
             lock (_mensajes)
             {
                 foreach (var mensaje in _mensajes) texto.AppendLine(mensaje);
+                if (_mensajes.Contains(cargando)) cargando = null;
                 _mensajes.Clear();
             }
-            if (_cargando != null) texto.AppendLine("Cargando: " + _cargando);
+            if (cargando != null) texto.AppendLine(cargando);
             if (_pregunta != null) texto.AppendLine("? " + _pregunta);
             return texto.ToString();
         });
