@@ -13,8 +13,7 @@ namespace Xamarin.Essentials
     public static class FileSystem
     {
         /// <summary>The phone's data folder.</summary>
-        public static string AppDataDirectory { get; set; } =
-            Environment.GetEnvironmentVariable("CALVOLIA_DATOS") ?? Path.Combine(AppContext.BaseDirectory, "datos");
+        public static string AppDataDirectory { get; set; }
     }
 
     /// <summary>A key-value file in the data folder.</summary>

@@ -45,9 +45,9 @@ namespace Prism.Ioc
     {
         void Register(Type from, Type to, string name);
 
-        /// <summary>Builds the type, handing it the navigation service given.</summary>
         object Resolve(Type type, string name);
 
+        /// <summary>Builds the type, handing it the navigation service given.</summary>
         object Resolve(Type type, INavigationService navigationService);
     }
 

@@ -1,7 +1,7 @@
 // Plain stand-in for the print-management server (it commands printers, so it is not rebuilt): every answer is
 // computed from the requests and the data in memory. Rules it states:
 // - a location QR is http(s)://<any>/<site>/<key>/<anything>, a printer QR http(s)://<any>/<site>/<key>/<printer>;
-// - a job costs pages x price (black or colour) per copy; a negative image balance, or a cost balance of -99999,
+// - a job costs pages x copies x price (black or colour); a negative image balance, or a cost balance of -99999,
 //   is unlimited; printing takes the images or the cost from the balance;
 // - sheets: a duplex job takes half its pages (rounded up) per copy; coverage is 5% for black jobs, 15% for colour;
 // - six eco points, 1 when met: duplex sheets >= simplex sheets, black images >= colour images, no job printed in
@@ -95,7 +95,7 @@ namespace CalvoLia.Server
                 return token != null && _sesiones.TryGetValue(token, out var id) ? _datos.usuarios.First(u => u.id == id) : null;
         }
 
-        decimal Costo(Trabajo t) => t.paginas * (t.esColor ? _datos.precioColor : _datos.precioNegro);
+        decimal Costo(Trabajo t) => t.paginas * t.copias * (t.esColor ? _datos.precioColor : _datos.precioNegro);
 
         static int Imagenes(Trabajo t) => t.paginas * t.copias;
 
@@ -107,7 +107,7 @@ namespace CalvoLia.Server
         {
             1 => (u.saldoImagenNegro < 0 || trabajos.Where(t => !t.esColor).Sum(Imagenes) <= u.saldoImagenNegro)
                  && (u.saldoImagenColor < 0 || trabajos.Where(t => t.esColor).Sum(Imagenes) <= u.saldoImagenColor),
-            2 => u.saldoCosto == -99999 || trabajos.Sum(t => Costo(t) * t.copias) <= u.saldoCosto,
+            2 => u.saldoCosto == -99999 || trabajos.Sum(Costo) <= u.saldoCosto,
             _ => true,
         };
 
@@ -115,8 +115,8 @@ namespace CalvoLia.Server
         {
             lock (_cerrojo)
             {
-                var historial = _datos.trabajos.Where(t => t.usuario == u.id && t.impreso).ToList();
-                var pendientes = _datos.trabajos.Count(t => t.usuario == u.id && !t.impreso);
+                var historial = Trabajos(u.id, true);
+                var pendientes = Trabajos(u.id, false).Count;
                 int negro = historial.Where(t => !t.esColor).Sum(Imagenes), color = historial.Where(t => t.esColor).Sum(Imagenes);
                 int simplex = historial.Where(t => !t.esDuplex).Sum(Hojas), duplex = historial.Where(t => t.esDuplex).Sum(Hojas);
                 var cobertura = historial.Count == 0 ? 0m : historial.Average(t => t.esColor ? 15m : 5m);
@@ -128,7 +128,7 @@ namespace CalvoLia.Server
                     tamPapeles = _datos.tamPapeles.OrderBy(p => p.orden), bloqueoCopiado = false, u.bloqueoImpresion, u.bloqueoUsuario,
                     u.usuario, u.nombre, u.correo, negro, color, simplex, duplex, u.escaner,
                     calificacion = puntos.Sum() * 5 / 6, puntosCalificacion = puntos,
-                    costoTotal = historial.Sum(t => Costo(t) * t.copias), coberturaPromedio = cobertura, sesionCancelada = false,
+                    costoTotal = historial.Sum(Costo), coberturaPromedio = cobertura, sesionCancelada = false,
                 };
             }
         }
@@ -213,7 +213,7 @@ namespace CalvoLia.Server
             lock (_cerrojo)
             {
                 var todos = impresion.trabajos?.SequenceEqual(new[] { 0L }) == true;
-                var elegidos = _datos.trabajos.Where(t => t.usuario == u.id && !t.impreso && (todos || impresion.trabajos?.Contains(t.indiceTrabajo) == true)).ToList();
+                var elegidos = Trabajos(u.id, false).Where(t => todos || impresion.trabajos?.Contains(t.indiceTrabajo) == true).ToList();
                 var impresos = elegidos.Select(t => t with
                 {
                     esColor = t.esColor && !impresion.convertirBN, esDuplex = t.esDuplex || impresion.convertirDuplex,
@@ -224,7 +224,7 @@ namespace CalvoLia.Server
                 _datos.trabajos.AddRange(impresos);
                 if (u.sistemaCuotas == 1 && u.saldoImagenNegro >= 0) u.saldoImagenNegro -= impresos.Where(t => !t.esColor).Sum(Imagenes);
                 if (u.sistemaCuotas == 1 && u.saldoImagenColor >= 0) u.saldoImagenColor -= impresos.Where(t => t.esColor).Sum(Imagenes);
-                if (u.sistemaCuotas == 2 && u.saldoCosto != -99999) u.saldoCosto -= impresos.Sum(t => Costo(t) * t.copias);
+                if (u.sistemaCuotas == 2 && u.saldoCosto != -99999) u.saldoCosto -= impresos.Sum(Costo);
                 return new { impresionCompletada = true };
             }
         }
