@@ -52,8 +52,8 @@ namespace CalvoLia
         }
 
         /// <summary>
-        /// Routes a shared document by extension. Anything other than ".pdf" goes to the Office
-        /// page. The comparison is case-sensitive, so ".PDF" also goes there.
+        /// Routes a shared document by extension. Anything other than ".pdf", in any case, goes to
+        /// the Office page.
         /// </summary>
         public async void sendArchivo(Stream sArchivo, string extension){
             NavigationParameters navigationParams = new NavigationParameters();
@@ -62,7 +62,7 @@ namespace CalvoLia
             navigationParams.Add("extension", extension);
             // The leading "/" in each target resets the navigation stack, so the shared document
             // opens as a new root page.
-            if(extension!=".pdf")
+            if(extension?.ToLowerInvariant()!=".pdf")
                 await NavigationService.NavigateAsync("/OfficePage", navigationParams);
             else 
                 await NavigationService.NavigateAsync("/EnviarPage", navigationParams);
@@ -82,7 +82,7 @@ namespace CalvoLia
             navigationParams.Add("nombreArchivo", AppResources.DocCompartido);
             navigationParams.Add("streamArchivo", sArchivo);
             navigationParams.Add("extension", extension);
-            if(extension!=".pdf"){
+            if(extension?.ToLowerInvariant()!=".pdf"){
                 // Navigation must run on the UI thread, and this method may be called from another
                 // thread.
                 Device.BeginInvokeOnMainThread(async() => {

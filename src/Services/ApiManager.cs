@@ -53,9 +53,9 @@ namespace CalvoLia.Services
             // Each call gets its own token source, so cancelling one request never affects
             // another.
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostQrLogin(qr, cancellationTokenSource.Token));
-            // Registered after the request has started. A disconnect before this line therefore
-            // cannot cancel it.
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostQrLogin(qr, cancellationTokenSource.Token));
+            // Registered once RemoteRequestAsync first waits, before it sends the request, so a
+            // disconnect from then on cancels it.
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
         }
@@ -63,7 +63,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> PostTipoLogin(Dominio dominio)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostTipoLogin(dominio, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostTipoLogin(dominio, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
         }
@@ -71,7 +71,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> PostAuth(Login login)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostAuth(login, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostAuth(login, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
         }
@@ -79,7 +79,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> GetConfiguracion(Dominio dominio,string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().GetConfiguracion(dominio, token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().GetConfiguracion(dominio, token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
 
@@ -88,7 +88,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> GetTrabajos(Dominio dominio, string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().GetTrabajos(dominio, token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().GetTrabajos(dominio, token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
 
@@ -97,7 +97,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> GetVPrevia(int indice, Dominio dominio, string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().GetVPrevia(indice, dominio, token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().GetVPrevia(indice, dominio, token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
         }
@@ -105,7 +105,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> PostOf(StreamContent archivo, string nombre, string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostOf(archivo,nombre,token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostOf(archivo,nombre,token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
 
@@ -114,7 +114,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> PostPdf(StreamContent archivo, string nombre, string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostPdf(archivo,nombre, token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostPdf(archivo,nombre, token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
 
@@ -123,7 +123,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> PostTrabajo(DatosTrabajo datosTrabajo,string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostTrabajo(datosTrabajo,token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostTrabajo(datosTrabajo,token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
 
@@ -132,7 +132,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> PostDesbloquear(string qr,Dominio dominio, string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostDesbloquear(qr, dominio, token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostDesbloquear(qr, dominio, token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
 
@@ -141,7 +141,7 @@ namespace CalvoLia.Services
         public async Task<HttpResponseMessage> PostImprimir(Impresion impresion, string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostImprimir(impresion, token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostImprimir(impresion, token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
 
@@ -150,7 +150,7 @@ namespace CalvoLia.Services
         public  async Task<HttpResponseMessage> PostEliminar(Impresion impresion, string token)
         {
             var cancellationTokenSource = new CancellationTokenSource();
-            var task = RemoteRequestAsync(webApi.GetApi().PostEliminar(impresion, token, cancellationTokenSource.Token));
+            var task = RemoteRequestAsync(() => webApi.GetApi().PostEliminar(impresion, token, cancellationTokenSource.Token));
             runningTasks.Add(task.Id, cancellationTokenSource);
             return await task;
         }
@@ -176,9 +176,10 @@ namespace CalvoLia.Services
 
         /// <summary>
         /// Never throws for offline or unreachable cases. It returns a synthetic 400 response whose
-        /// content is the localized no-connection message, so callers must check StatusCode.
+        /// content is the localized no-connection message, so callers must check StatusCode. The
+        /// request is started by calling task, once per attempt.
         /// </summary>
-        protected async Task<TData> RemoteRequestAsync<TData>(Task<TData> task) where TData : HttpResponseMessage, new()
+        protected async Task<TData> RemoteRequestAsync<TData>(Func<Task<TData>> task) where TData : HttpResponseMessage, new()
         {
             //Imagina q estamos sin internet
             TData data = new TData();
@@ -220,10 +221,11 @@ namespace CalvoLia.Services
                     ).ExecuteAsync(async () =>
                     {
                         // Polly runs this delegate a second time on WebException, ApiException or
-                        // TaskCanceledException. With one retry and Math.Pow(2, attempt), the
-                        // single wait is 2^1 = 2 seconds. If the second attempt fails as well, the
-                        // exception reaches the caller.
-                        var result = await task;
+                        // TaskCanceledException, which sends the request again. With one retry and
+                        // Math.Pow(2, attempt), the single wait is 2^1 = 2 seconds. If the second
+                        // attempt fails as well, the exception reaches the caller.
+                        var peticion = task();
+                        var result = await peticion;
                         // A 401 only clears the "autorizado" preference. The response is still
                         // returned normally, so the caller decides how to react.
                         if (result.StatusCode == HttpStatusCode.Unauthorized)
@@ -234,7 +236,7 @@ namespace CalvoLia.Services
 
                         // Removes the tracking entry only after a result arrives. A request that
                         // ends by exception leaves this step unreached.
-                        runningTasks.Remove(task.Id);
+                        runningTasks.Remove(peticion.Id);
 
                         return result;
                     });

@@ -395,10 +395,10 @@ namespace CalvoLia.ViewModels
             }
 
             Papeles = new ObservableCollection<TamPapel>(ConfigGeneral.tamPapeles);
-            // The stored paper index is used as is against the server's list of sizes. It has to
-            // point inside that list, whose order must match the order in place when the index was
-            // saved.
-            papelSeleccionado = Papeles[Preferences.Get("indicePapel", 0)];
+            // The stored paper index is used against the server's list of sizes, whose order must
+            // match the order in place when the index was saved. An index past the end of a
+            // shorter list selects the first size.
+            papelSeleccionado = Papeles.ElementAtOrDefault(Preferences.Get("indicePapel", 0)) ?? Papeles[0];
             Negro = new TamPapel()
             {
                 nombre = AppResources.Negro,
@@ -408,7 +408,7 @@ namespace CalvoLia.ViewModels
                 nombre = AppResources.Colorminus,
             };
             // Black is always at index 0. Colour is appended at index 1 only when the user has
-            // colour permission, so prefColor = true maps to index 1.
+            // colour permission, so prefColor = true maps to index 1, or to black without it.
             Colores = new ObservableCollection<TamPapel>();
             Colores.Add(Negro);
             if (permisoColor)
@@ -419,7 +419,7 @@ namespace CalvoLia.ViewModels
                 colorSeleccionado = Colores[0];
             }
             else
-                colorSeleccionado = Colores[1];
+                colorSeleccionado = permisoColor ? Colores[1] : Colores[0];
 
             Simplex = new TamPapel()
             {
@@ -436,7 +436,8 @@ namespace CalvoLia.ViewModels
 
             // The order is fixed as DupVert, DupHor, then Simplex only when permitted. The numbers
             // stored in prefModo depend on this order. For example, 1 selects Modos[0] (DupVert),
-            // 2 selects Modos[1] (DupHor), and any other value selects Modos[2] (Simplex).
+            // 2 selects Modos[1] (DupHor), and any other value selects Modos[2] (Simplex), or
+            // Modos[0] when Simplex is not permitted.
             Modos = new ObservableCollection<TamPapel>();
             Modos.Add(DupVert);
             Modos.Add(DupHor);
@@ -455,7 +456,7 @@ namespace CalvoLia.ViewModels
                 modoSeleccionado = Modos[1];
             }
             else
-                modoSeleccionado = Modos[2];
+                modoSeleccionado = permisoSimplex ? Modos[2] : Modos[0];
 
             cuentaNegro = ConfigGeneral.negro;
             cuentaColor = ConfigGeneral.color;
@@ -542,7 +543,7 @@ namespace CalvoLia.ViewModels
             }
             else
             {
-                _comportamientoHabilitado = false;
+                comportamientoHabilitado = false;
             }
         }
 
@@ -612,10 +613,10 @@ namespace CalvoLia.ViewModels
                     {
                         unaUbicacion = true;
                     }
-                    // The stored location index is applied to the freshly fetched list. It has to
-                    // fall within that list's current length.
+                    // The stored location index is applied to the freshly fetched list. An index
+                    // past the end of a shorter list selects the first location.
                     int indice = Preferences.Get("indiceLocalidad", 0);
-                    localidadSeleccionada = Localidads[indice];
+                    localidadSeleccionada = Localidads.ElementAtOrDefault(indice) ?? Localidads[0];
                 }
             }
             else
@@ -652,8 +653,9 @@ namespace CalvoLia.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    // A failure while storing the location shows an alert here, so it never
-                    // reaches RunSafe.
+                    // A failure while storing the location closes the loading and shows an alert
+                    // here, so it never reaches RunSafe.
+                    _userDialogs.HideLoading();
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.NoInfoUbicacion, AppResources.Ok);
                     Console.WriteLine(ex.Message);
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -443,12 +444,11 @@ namespace CalvoLia.ViewModels
                     else
                         unaUbicacion = true;
 
-                    // The saved site index is used unchecked, so it must be lower than the number
-                    // of sites returned; a shorter list than before leaves an out-of-range index
-                    // here.
+                    // The saved site index reselects the site; an index past the end of a
+                    // shorter list than before selects the first site.
                     var indice = Preferences.Get("indiceLocalidad", 0);
                     
-                    localidadSeleccionada = Localidads[indice];
+                    localidadSeleccionada = Localidads.ElementAtOrDefault(indice) ?? Localidads[0];
                 }
             }
             else
@@ -482,6 +482,7 @@ namespace CalvoLia.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    _userDialogs.HideLoading();
                     await Application.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.NoInfoUbicacion,
                         AppResources.Ok);
                     Console.WriteLine(ex.Message);

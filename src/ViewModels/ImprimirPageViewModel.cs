@@ -925,9 +925,9 @@ namespace CalvoLia.ViewModels
                 navigationParams.Add("streamArchivo", sPdf);
 
 
-                // Only an exact, lower-case ".pdf" goes straight to EnviarPage. Every other
-                // extension goes to OfficePage.
-                if (ext != ".pdf")
+                // Only ".pdf", in any case, goes straight to EnviarPage. Every other extension
+                // goes to OfficePage.
+                if (ext.ToLowerInvariant() != ".pdf")
                 {
                     await _navigationService.NavigateAsync("OfficePage", navigationParams);
 

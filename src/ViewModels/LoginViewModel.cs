@@ -89,17 +89,17 @@ namespace CalvoLia.ViewModels
 
 			try
 			{
-				// GetAsync returns a task, so this null check only tests the task, not the stored
-				// value; the domain itself is read later through Result.
+				// The check reads the stored domain itself through Result, so a missing domain also
+				// sends the user back to the QR screen.
 				var _ = SecureStorage.GetAsync("Dominio");
 				// -1 means no access mode has been stored yet, which sends the user back to the QR
 				// screen.
 				modoAcceso = Preferences.Get("modoAcceso", -1);
 
-				if (_ != null && modoAcceso != -1)
+				if (_.Result != null && modoAcceso != -1)
 				{					
 					// Result blocks the constructor until secure storage answers; a failed read
-					// surfaces here and is handled by the catch below.
+					// surfaces in the check and is handled by the catch below.
 					dominio = _.Result;
 				}
 				else {

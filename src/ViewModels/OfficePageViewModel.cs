@@ -80,7 +80,7 @@ namespace CalvoLia.ViewModels
 		public void OnNavigatedTo(INavigationParameters parameters)
 		{
 			// Parameters missing from the navigation leave these fields null, and PostOffice then
-			// fails on the stream.
+			// fails on the stream, which EnviarArchivo reports.
 			nombreArchivo = parameters["nombreArchivo"] as string;
 			streamArchivo = parameters["streamArchivo"] as Stream;
 			extension = parameters["extension"] as string;
@@ -89,9 +89,14 @@ namespace CalvoLia.ViewModels
 		}
 
 
+		/// <summary>
+		/// A failed send, such as a lost connection or a missing stream, closes the loading and
+		/// shows RunSafe's alert instead of escaping this async void.
+		/// </summary>
 		private async void EnviarArchivo()
 		{
-			await PostOffice();
+			await RunSafe(PostOffice());
+			_userDialogs.HideLoading();
 		}
 
         public async Task PostOffice()

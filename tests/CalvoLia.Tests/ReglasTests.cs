@@ -1,6 +1,10 @@
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
+using Fusillade;
 using CalvoLia.ViewModels;
 using Pdf = CalvoLia.Server.Pdf;
 using CalvoLia.Services;
@@ -10,6 +14,19 @@ using Xunit;
 
 namespace CalvoLia.Tests
 {
+    /// <summary>A client whose first request fails as a timed-out one; the later ones reach the server.</summary>
+    public class FallaLaPrimera : DispatchProxy, IApiService<IWebApi>
+    {
+        public IWebApi Real;
+        public int Llamadas;
+
+        public IWebApi GetApi(Priority priority) => this as IWebApi;
+
+        protected override object Invoke(MethodInfo metodo, object[] argumentos) => ++Llamadas == 1
+            ? Task.FromException<HttpResponseMessage>(new TaskCanceledException())
+            : metodo.Invoke(Real, argumentos);
+    }
+
     /// <summary>The rules, branches and error paths the jobs rest on.</summary>
     public class ReglasTests
     {
@@ -115,10 +132,15 @@ namespace CalvoLia.Tests
         }
 
         [Fact]
-        public void ApiManager_SinRedInalcanzableY401()
+        public void ApiManager_ReintentoSinRedInalcanzableY401()
         {
             using var e = new Entorno();
             var dominio = Utilidades.ObtenerDominio();
+            var cliente = DispatchProxy.Create<IWebApi, FallaLaPrimera>();
+            var falla = (FallaLaPrimera)(object)cliente;
+            falla.Real = new ApiService<IWebApi>(e.Url).GetApi();
+            Assert.Equal(HttpStatusCode.Unauthorized, new ApiManager(falla).GetTrabajos(dominio, "t").Result.StatusCode);
+            Assert.Equal(2, falla.Llamadas);
             Preferences.Set("autorizado", true);
             var respuesta = new ApiManager(new ApiService<IWebApi>(e.Url)).GetTrabajos(dominio, "token-falso").Result;
             Assert.Equal(HttpStatusCode.Unauthorized, respuesta.StatusCode);

@@ -36,6 +36,8 @@ namespace CalvoLia.Tests
         public void Login_GuardaLaSesionYMuestraLasPestanas_OAvisaSiFalla()
         {
             using var e = new Entorno();
+            Xamarin.Essentials.Preferences.Set("modoAcceso", 2);
+            Assert.Contains("Alerta: Aviso: Por favor escanéenlo", e.Ejecutar("open LoginPage"));
             Assert.Contains("No se pudo iniciar sesión", e.Entrar("Biblioteca", "ana", "9999"));
             var pantalla = e.Ejecutar("type 2 1234", "tap Iniciar sesión");
             Assert.Contains("Pestañas: [Imprimir]", pantalla);
@@ -108,6 +110,7 @@ namespace CalvoLia.Tests
             Assert.Contains("Tesis.pdf 3 pág. Oficio", pantalla);
             var enviado = e.Servidor.Trabajos(1, false).Last();
             Assert.Equal(("Tesis.pdf", 3, true), (enviado.nombreTrabajo, enviado.paginas, enviado.esDuplex));
+            Assert.Contains("Todas las páginas (2): sí", e.Ejecutar("tap +", e.Archivo("MAYUS.PDF", Pdf.Generar(2, "m"))));
         }
 
         [Fact]
@@ -133,6 +136,8 @@ namespace CalvoLia.Tests
             pantalla = e.Ejecutar("tap Aceptar");
             Assert.Contains("Todas las páginas (1): sí", pantalla);
             Assert.Contains("Carta.pdf 1 pág.", e.Ejecutar("tap Enviar"));
+            Assert.Contains("Alerta: Ha existido un error: Verifique", e.Ejecutar("open OfficePage nombreArchivo=Sin extension=.docx", "tap Aceptar"));
+            Assert.DoesNotContain("Cargando", e.Ejecutar("wait 0"));
         }
 
         [Fact]
@@ -148,6 +153,10 @@ namespace CalvoLia.Tests
             pantalla = e.Ejecutar("wait 0");
             Assert.Contains("Imagen: doc.png", pantalla);
             Assert.Contains("Etiqueta: Documento compartido", pantalla);
+            Assert.Contains("Todas las páginas (3): sí", e.Ejecutar("share " + e.Archivo("MAYUS.PDF", Pdf.Generar(3, "m"))));
+            var ios = e.Archivo("ios.PDF", Pdf.Generar(4, "i"));
+            e.Telefono.Hilo.Invocar(() => e.Telefono.App.SendiosArchivo(ios, ".PDF"));
+            Assert.Contains("Todas las páginas (4): sí", e.Ejecutar("wait 0"));
         }
 
         [Fact]
@@ -175,6 +184,13 @@ namespace CalvoLia.Tests
             pantalla = e.Ejecutar("share " + e.Archivo("a.pdf", Pdf.Generar(1, "a")));
             Assert.Contains("Impresión a 1 sola cara harbilitada: sí", pantalla);
             Assert.Contains("Impresión por ambas caras habilitada: no", pantalla);
+            var ana = e.Servidor.UsuarioPorNombre("ana");
+            (ana.permitirColor, ana.permitirSimplex) = (false, false);
+            Xamarin.Essentials.Preferences.Set("indicePapel", 5);
+            pantalla = e.Ejecutar("tap Enviar", "tab Perfil");
+            Assert.Contains("Selector 2: Papel = Carta [", pantalla);
+            Assert.Contains("Modo de Impresión = Impresión dúplex vertical [Impresión dúplex vertical | Impresión dúplex horizontal]", pantalla);
+            Assert.Contains("Reserva de tóner = Negro [Negro]", pantalla);
         }
 
         [Fact]
@@ -185,6 +201,16 @@ namespace CalvoLia.Tests
             e.Ejecutar("pick 1 Laboratorio");
             Assert.Equal("LOC-LAB", Xamarin.Essentials.SecureStorage.GetAsync("Dominio").Result);
             Assert.Equal(2, Xamarin.Essentials.Preferences.Get("indiceLocalidad", -1));
+            Xamarin.Essentials.Preferences.Set("indiceLocalidad", 7);
+            Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("tab Perfil"));
+            var almacen = Path.Combine(e.Datos, "securestorage.json");
+            File.Delete(almacen);
+            Directory.CreateDirectory(almacen);
+            Assert.Contains("No se pudo obtener la información de ubicaciones", e.Ejecutar("pick 1 Biblioteca"));
+            Assert.DoesNotContain("Cargando", e.Ejecutar("wait 0"));
+            Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("share " + e.Archivo("a.pdf", Pdf.Generar(1, "a"))));
+            Assert.Contains("No se pudo obtener la información de ubicaciones", e.Ejecutar("pick 1 Biblioteca"));
+            Assert.DoesNotContain("Cargando", e.Ejecutar("wait 0"));
         }
 
         [Fact]
