@@ -103,8 +103,8 @@ namespace CalvoLia.ViewModels
             // nombreArchivo has not been set yet here, so Title starts as null.
             Title = nombreArchivo;
             // The scan and request run inside RunSafe; Desbloquear reaches this same path through
-            // Execute.
-            PostDesbloquearCommand = new Command(async () => { await RunSafe(PostDesbloquear()); });
+            // Execute. A tap while an unlock is running starts no second scan.
+            PostDesbloquearCommand = new Command(async () => { if (!IsBusy) await RunSafe(PostDesbloquear()); });
             DesbloquearCommand = new DelegateCommand(Desbloquear);
             jwt = Utilidades.ObtenerToken();
             // Falls back to 1 when no "indiceUsuario" preference has been stored.
@@ -156,9 +156,9 @@ namespace CalvoLia.ViewModels
             catch (Exception e)
             {
                 await FormsApplication.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.ErrorSolicitud, AppResources.Ok);
-                // The exception is rethrown after the alert, so the caller's RunSafe also sees it;
-                // throw (e) resets the stack trace.
-                throw (e);
+                // The alert is the only message, and nothing is sent.
+                System.Console.WriteLine(e.Message);
+                return;
             }
             
             HttpResponseMessage response = await ApiManager.PostDesbloquear(qr, Utilidades.ObtenerDominio(), jwt);

@@ -192,16 +192,16 @@ namespace CalvoLia.ViewModels
                 {
                     return JsonConvert.DeserializeObject<VistaPreviaObtenido>(content);
                 });
-                // After the session is closed, the code still goes on to check obtenido.
+                // After the session is closed, nothing else of the reply is shown.
                 if (respuesta.sesionCancelada)
                 {
                     CerrarSesion();
+                    return;
                 }
                 if (respuesta.obtenido){
-                    // The lambda returns the same stream every time, so the image source can read
-                    // it only once.
-                    Stream stream = new MemoryStream(respuesta.datosVista);
-                    ImgSource = ImageSource.FromStream(() => stream);
+                    // The lambda returns a new stream on every call, so the image source can read
+                    // the preview again.
+                    ImgSource = ImageSource.FromStream(() => new MemoryStream(respuesta.datosVista));
                 }else{
                     mostrarCargando = false;
                     await FormsApplication.Current.MainPage.DisplayAlert(AppResources.Aviso, AppResources.NoVistaPrevia, AppResources.Ok);
@@ -404,7 +404,7 @@ namespace CalvoLia.ViewModels
         }
         /// <summary>
         /// Called after the count is typed in; it clamps to the range 1..100000 and sets both
-        /// buttons. For example, 0 becomes 1 with decrease disabled.
+        /// buttons. For example, 0 or 1 gives 1 with decrease disabled.
         /// </summary>
         private void CambioCopias(){
             if (nCopias < 1)
@@ -412,13 +412,13 @@ namespace CalvoLia.ViewModels
                 nCopias = 1;
                 menosCopias = false;
             }else{
-                menosCopias = true;
+                menosCopias = nCopias > 1;
             }
             if (nCopias > 100000){
                 nCopias = 100000;
                 masCopias = false;
             }else{
-                masCopias = true;
+                masCopias = nCopias < 100000;
             }            
         }
         

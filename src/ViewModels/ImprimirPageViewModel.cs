@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
@@ -411,6 +412,7 @@ namespace CalvoLia.ViewModels
             catch (Exception ex)
             {
                 await App.Current.MainPage.DisplayAlert(AppResources.Error, ex.Message, AppResources.Ok);
+                return;
             }
             // Unlike PostImprimir1, which sends the tapped job's index, this list always holds the
             // single value 0.
@@ -518,12 +520,16 @@ namespace CalvoLia.ViewModels
                         return;
                     }
                 }
+                else
+                {
+                    return;
+                }
 
             }
             catch (Exception ex)
             {
                 await App.Current.MainPage.DisplayAlert(AppResources.Error, ex.Message, AppResources.Ok);
-
+                return;
             }
             // The list holds the index stored by Imprimir1, so that method must set indiceImprimir
             // before this command runs.
@@ -590,8 +596,9 @@ namespace CalvoLia.ViewModels
             {
                 var postPdfResult = await postPdfResponse.Content.ReadAsStringAsync();
 
-                // The job list is not reloaded here after a successful delete.
+                // The job list is reloaded after a successful delete.
                 _userDialogs.Toast(AppResources.Eliminado, TimeSpan.FromSeconds(3));
+                Refresh();
 
 
 
@@ -770,8 +777,8 @@ namespace CalvoLia.ViewModels
                 var response = postGetTrabajosResult;
                 ListaTrabajos listaTrabajos = await Task.Run(() => JsonConvert.DeserializeObject<ListaTrabajos>(response));
                 Trabajos = new ObservableCollection<Trabajo>(listaTrabajos.trabajos);
-                // Both branches read ConfigGeneral.bloqueoImpresion, so the configuration must
-                // already be loaded when this runs.
+                // Both branches read ConfigGeneral.bloqueoImpresion; a configuration that arrives
+                // later applies the print block itself.
                 if (Trabajos.Count > 0)
                 {
                     MostrarBotones();
@@ -814,6 +821,7 @@ namespace CalvoLia.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    _userDialogs.HideLoading();
                     await App.Current.MainPage.DisplayAlert(AppResources.Error, AppResources.NoInfoUbicacion, AppResources.Ok);
 
                     Console.WriteLine(ex.Message);
@@ -850,10 +858,10 @@ namespace CalvoLia.ViewModels
                         this.unaUbicacion = false;
                     else
                         this.unaUbicacion = true;
-                    // The saved index defaults to 0. It is used directly as a position in the
-                    // newly loaded list, so it has to be within range for that list.
+                    // The saved index defaults to 0. It is used as a position in the newly loaded
+                    // list; past the end of a shorter list it selects the first location.
                     var indice = Preferences.Get("indiceLocalidad", 0);
-                    localidadSeleccionada = Localidads[indice];
+                    localidadSeleccionada = Localidads.ElementAtOrDefault(indice) ?? Localidads[0];
                 }
 
             }
@@ -916,10 +924,10 @@ namespace CalvoLia.ViewModels
                 sPdf = await result.OpenReadAsync();
                 nombreArchivo = result.FileName;
                 // The name is split at the last dot. For "report.v2.docx" this gives the name
-                // "report.v2" and the extension ".docx".
+                // "report.v2" and the extension ".docx"; a name with no dot has no extension.
                 var lastIndex = nombreArchivo.LastIndexOf('.');
-                var substring = nombreArchivo.Substring(0, lastIndex);
-                var ext = "." + nombreArchivo.Substring(lastIndex + 1);
+                var substring = lastIndex < 0 ? nombreArchivo : nombreArchivo.Substring(0, lastIndex);
+                var ext = lastIndex < 0 ? "" : "." + nombreArchivo.Substring(lastIndex + 1);
                 navigationParams.Add("nombreArchivo", substring);
                 navigationParams.Add("extension", ext);
                 navigationParams.Add("streamArchivo", sPdf);
@@ -960,9 +968,10 @@ namespace CalvoLia.ViewModels
         {
             try
             {
-                // The token is read by blocking on the SecureStorage task through Result.
+                // The token is read by blocking on the SecureStorage task through Result; without
+                // one the user goes back to the QR login.
                 var token = SecureStorage.GetAsync("token");
-                if (token != null)
+                if (token.Result != null)
                 {
                     Preferences.Set("autorizado", true);
                     return token.Result;
@@ -1007,7 +1016,7 @@ namespace CalvoLia.ViewModels
 
             // The block check comes after the empty-list layout is set, so a print block still
             // overrides it.
-            if (ConfigGeneral.bloqueoImpresion)
+            if (ConfigGeneral?.bloqueoImpresion == true)
             {
                 OcultarTodo();
             }
@@ -1053,7 +1062,7 @@ namespace CalvoLia.ViewModels
             costoTotal = total.ToString("0.00");
             // This check runs after the buttons are shown, so a print block always hides them
             // again.
-            if (ConfigGeneral.bloqueoImpresion)
+            if (ConfigGeneral?.bloqueoImpresion == true)
             {
                 OcultarTodo();
             }

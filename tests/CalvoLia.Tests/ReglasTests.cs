@@ -64,6 +64,7 @@ namespace CalvoLia.Tests
             Assert.Contains("Campo 1: 100000\n", e.Ejecutar("type 1 250000"));
             Assert.Contains("Campo 1: 100000\n", e.Ejecutar("tap +"));
             Assert.Contains("Campo 1: 99999\n", e.Ejecutar("tap -"));
+            Assert.Contains("Botón: - (inactivo)\nCampo 1: 1\n", e.Ejecutar("type 1 1"));
         }
 
         [Fact]

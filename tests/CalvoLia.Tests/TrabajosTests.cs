@@ -2,12 +2,21 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using CalvoLia.Server;
+using CalvoLia.Services;
 using CalvoLia.ViewModels;
+using Xamarin.Forms;
 using Xunit;
 
 namespace CalvoLia.Tests
 {
+    /// <summary>A camera that reads the printer's code at once, so a second tap comes while the first unlock runs.</summary>
+    class EscanerInmediato : IQrScanningService
+    {
+        public Task<string> ScanAsync() => Task.FromResult(Entorno.Impresora);
+    }
+
     /// <summary>One test for each job of the app, driven from the phone as a user drives it.</summary>
     public class TrabajosTests
     {
@@ -18,6 +27,9 @@ namespace CalvoLia.Tests
             Assert.Contains("Botón: Escanear QR", e.Telefono.Pantalla());
             e.Entrar();
             Assert.Contains("Pestañas: [Imprimir] | Desbloquear | Perfil", e.Reiniciar());
+            File.Delete(Path.Combine(e.Datos, "securestorage.json"));
+            e.Reiniciar();
+            Assert.Contains("Botón: Escanear QR", e.Ejecutar("wait 0"));
         }
 
         [Fact]
@@ -64,6 +76,8 @@ namespace CalvoLia.Tests
         {
             using var e = new Entorno();
             e.Entrar();
+            e.Ejecutar("tap Imprimir Todo", "http://calvolia.example/IMP-01");
+            Assert.Equal(2, e.Servidor.Trabajos(1, false).Count);
             var pantalla = e.Ejecutar("tap Imprimir Todo", Entorno.Impresora);
             Assert.Empty(e.Servidor.Trabajos(1, false));
             Assert.Equal(2, e.Servidor.Trabajos(1, true).Count);
@@ -111,6 +125,7 @@ namespace CalvoLia.Tests
             var enviado = e.Servidor.Trabajos(1, false).Last();
             Assert.Equal(("Tesis.pdf", 3, true), (enviado.nombreTrabajo, enviado.paginas, enviado.esDuplex));
             Assert.Contains("Todas las páginas (2): sí", e.Ejecutar("tap +", e.Archivo("MAYUS.PDF", Pdf.Generar(2, "m"))));
+            Assert.Contains("Etiqueta: informe\nBotón: Aceptar", e.Ejecutar("back", "tap +", e.Archivo("informe", new byte[] { 1 })));
         }
 
         [Fact]
@@ -168,6 +183,16 @@ namespace CalvoLia.Tests
             Assert.Equal(new[] { "IMP-02" }, e.Servidor.Desbloqueadas);
             var pantalla = e.Ejecutar("tap Desbloquear", "http://calvolia.example/sede-centro/7f3a9c/IMP-77");
             Assert.Contains("No existe dispositivo disponiblePor favor contactar al administrador", pantalla);
+            e.Telefono.Hilo.Invocar(() =>
+            {
+                DependencyService.RegisterSingleton<IQrScanningService>(new EscanerInmediato());
+                var pestanas = (TabbedPage)((NavigationPage)e.Telefono.App.MainPage).CurrentPage;
+                var desbloquear = ((DesbloquearPageViewModel)pestanas.CurrentPage.BindingContext).DesbloquearCommand;
+                desbloquear.Execute(null);
+                desbloquear.Execute(null);
+            });
+            e.Ejecutar("wait 0");
+            Assert.Equal(new[] { "IMP-02", "IMP-01" }, e.Servidor.Desbloqueadas);
         }
 
         [Fact]
@@ -203,6 +228,7 @@ namespace CalvoLia.Tests
             Assert.Equal(2, Xamarin.Essentials.Preferences.Get("indiceLocalidad", -1));
             Xamarin.Essentials.Preferences.Set("indiceLocalidad", 7);
             Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("tab Perfil"));
+            Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("tab Imprimir"));
             var almacen = Path.Combine(e.Datos, "securestorage.json");
             File.Delete(almacen);
             Directory.CreateDirectory(almacen);
@@ -251,6 +277,9 @@ namespace CalvoLia.Tests
             Assert.Contains("Aviso breve: No hay conexión con el servidor", pantalla);
             Assert.Contains("Fila 2: [cmyk.png] Cartel.pdf", pantalla);
             Assert.DoesNotContain("Error", pantalla);
+            pantalla = e.Ejecutar("share " + e.Archivo("a.pdf", Pdf.Generar(1, "a")), "tap Enviar");
+            Assert.Contains("Alerta: Aviso: No se pudo enviar al servidor", pantalla);
+            Assert.DoesNotContain("Verifique", pantalla);
         }
 
         [Fact]
