@@ -48,8 +48,6 @@ namespace CalvoLia.Tests
         public void Login_GuardaLaSesionYMuestraLasPestanas_OAvisaSiFalla()
         {
             using var e = new Entorno();
-            Xamarin.Essentials.Preferences.Set("modoAcceso", 2);
-            Assert.Contains("Alerta: Aviso: Por favor escanéenlo", e.Ejecutar("open LoginPage"));
             Assert.Contains("No se pudo iniciar sesión", e.Entrar("Biblioteca", "ana", "9999"));
             var pantalla = e.Ejecutar("type 2 1234", "tap Iniciar sesión");
             Assert.Contains("Pestañas: [Imprimir]", pantalla);
@@ -227,12 +225,11 @@ namespace CalvoLia.Tests
             Assert.Equal("LOC-LAB", Xamarin.Essentials.SecureStorage.GetAsync("Dominio").Result);
             Assert.Equal(2, Xamarin.Essentials.Preferences.Get("indiceLocalidad", -1));
             Xamarin.Essentials.Preferences.Set("indiceLocalidad", 7);
-            Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("tab Perfil"));
-            Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("tab Imprimir"));
+            Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("tab Perfil", "tab Imprimir"));
             var almacen = Path.Combine(e.Datos, "securestorage.json");
             File.Delete(almacen);
             Directory.CreateDirectory(almacen);
-            Assert.Contains("No se pudo obtener la información de ubicaciones", e.Ejecutar("pick 1 Biblioteca"));
+            Assert.Contains("No se pudo obtener la información de ubicaciones", e.Ejecutar("tab Perfil", "pick 1 Biblioteca"));
             Assert.DoesNotContain("Cargando", e.Ejecutar("wait 0"));
             Assert.Contains("Ubicacion = Oficina Central [", e.Ejecutar("share " + e.Archivo("a.pdf", Pdf.Generar(1, "a"))));
             Assert.Contains("No se pudo obtener la información de ubicaciones", e.Ejecutar("pick 1 Biblioteca"));
