@@ -12,7 +12,7 @@ namespace Refit.Implementation
 
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    [QuaviRo.Preserve]
+    [RefitInternalGenerated.Preserve]
     [global::System.Reflection.Obfuscation(Exclude=true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     internal static class GeneratedCalvoLia
@@ -23,7 +23,7 @@ namespace Refit.Implementation
     /// </summary>
     [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.StyleCop.CSharp.MaintainabilityRules", "SA1649:FileHeaderFileNameDocumentationMustMatchTypeName", Justification = "Generated code.")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    [QuaviRo.Preserve]
+    [RefitInternalGenerated.Preserve]
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     [global::System.Reflection.Obfuscation(Exclude=true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]

@@ -1,5 +1,5 @@
 #pragma warning disable
-namespace QuaviRo
+namespace RefitInternalGenerated
 {
     /// <summary>
     /// The attribute name and fields, AllMembers and Conditional, follow the Preserve attribute
