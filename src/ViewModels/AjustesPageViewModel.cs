@@ -43,14 +43,14 @@ namespace CalvoLia.ViewModels
 
         private ObservableCollection<Localidad> _Localidads;
         private Localidad _localidadSeleccionada;
-        private Dominio _QrCompleto;
+        private Dominio _dominioCompleto;
 
         private string _nombreUsuario;
         private string _usuarioUsuario;
         private bool _permisoSimplex;
         private bool _permisoColor;
         private string _textoColor;
-        private string __textoSimplex;
+        private string _textoSimplex;
         private string _correoUsuario;
         private string _jwt;
         private long _indice;
@@ -143,8 +143,8 @@ namespace CalvoLia.ViewModels
 
         public Dominio dominioCompleto
         {
-            get { return _QrCompleto; }
-            set { SetProperty(ref _QrCompleto, value); }
+            get { return _dominioCompleto; }
+            set { SetProperty(ref _dominioCompleto, value); }
         }
 
         public string nombreUsuario
@@ -179,8 +179,8 @@ namespace CalvoLia.ViewModels
 
         public string textoSimplex
         {
-            get { return __textoSimplex; }
-            set { SetProperty(ref __textoSimplex, value); }
+            get { return _textoSimplex; }
+            set { SetProperty(ref _textoSimplex, value); }
         }
 
         public string correoUsuario
@@ -554,13 +554,12 @@ namespace CalvoLia.ViewModels
         /// </summary>
         public async Task GetConfiguracion()
         {
-            Login login = new Login();            
-            System.Net.Http.HttpResponseMessage postPdfResponse = await ApiManager.GetConfiguracion(Utilidades.ObtenerDominio(), jwt);
-            String response = await postPdfResponse.Content.ReadAsStringAsync();
-            if (postPdfResponse.IsSuccessStatusCode)
+            System.Net.Http.HttpResponseMessage configuracionResponse = await ApiManager.GetConfiguracion(Utilidades.ObtenerDominio(), jwt);
+            String response = await configuracionResponse.Content.ReadAsStringAsync();
+            if (configuracionResponse.IsSuccessStatusCode)
             {
 
-                response = await postPdfResponse.Content.ReadAsStringAsync();
+                response = await configuracionResponse.Content.ReadAsStringAsync();
 
                 // Deserialization runs on a worker thread. The result is assigned, and
                 // AjustesConfiguracion then runs, back on the awaiting context.
@@ -584,16 +583,16 @@ namespace CalvoLia.ViewModels
         {
             Dominio dominio = new Dominio();
             dominio.Id = Preferences.Get("qrCompleto", "");
-            System.Net.Http.HttpResponseMessage postPdfResponse = await ApiManager.PostQrLogin(dominio);
-            if (postPdfResponse.IsSuccessStatusCode)
+            System.Net.Http.HttpResponseMessage qrLoginResponse = await ApiManager.PostQrLogin(dominio);
+            if (qrLoginResponse.IsSuccessStatusCode)
             {
-                String response = await postPdfResponse.Content.ReadAsStringAsync();
+                String response = await qrLoginResponse.Content.ReadAsStringAsync();
 
-                Localidades localidad = await Task.Run(() => JsonConvert.DeserializeObject<Localidades>(response));
+                Localidades localidades = await Task.Run(() => JsonConvert.DeserializeObject<Localidades>(response));
 
                 // The list is replaced as a whole rather than filled in place, so the picker
                 // rebinds to the new collection.
-                Localidads = new ObservableCollection<Localidad>(localidad.lista);
+                Localidads = new ObservableCollection<Localidad>(localidades.lista);
 
                 if (Localidads.Count < 1)
                 {

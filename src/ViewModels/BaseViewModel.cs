@@ -32,7 +32,7 @@ namespace CalvoLia.ViewModels
         /// The task passed in has already been started by its caller. This method only awaits it,
         /// tracks IsBusy and turns any exception into a generic alert.
         /// </summary>
-        public async Task RunSafe(Task task, bool ShowLoading = true, string loadinMessage = null)
+        public async Task RunSafe(Task task, bool ShowLoading = true, string loadingMessage = null)
         {
             try
             {

@@ -125,10 +125,9 @@ namespace CalvoLia.ViewModels
             try
             {
                 var qrScanner = DependencyService.Get<CalvoLia.Services.IQrScanningService>();
-                string result = null;
                 // A null or empty result is taken as a cancelled scan and returns without any
                 // message.
-                result = await qrScanner.ScanAsync();
+                string result = await qrScanner.ScanAsync();
                 if (result != null && result != "")
                 {
                     Uri uriResult;

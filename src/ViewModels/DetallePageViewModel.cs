@@ -238,8 +238,7 @@ namespace CalvoLia.ViewModels
             try
             {
                 var qrScanner = DependencyService.Get<CalvoLia.Services.IQrScanningService>();
-                string result = null;
-                result = await qrScanner.ScanAsync();
+                string result = await qrScanner.ScanAsync();
                 if (result != null && result != "")
                 {                   
                     Uri uriResult;

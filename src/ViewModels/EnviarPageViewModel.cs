@@ -394,9 +394,9 @@ namespace CalvoLia.ViewModels
         private async void VistaPrevia()
 
         {
-            var statusS = await Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.StorageWrite>();
+            var status = await Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.StorageWrite>();
 
-            if (statusS != PermissionStatus.Granted)
+            if (status != PermissionStatus.Granted)
             {
                 await Application.Current.MainPage.DisplayAlert(AppResources.Aviso, AppResources.PermisoEscritura,
                     AppResources.Ok);
@@ -552,21 +552,17 @@ namespace CalvoLia.ViewModels
 
         public async Task GetConfiguracion()
         {
-            Login login = new Login();
-            login.Id = indice;
-
             // Uses the domain stored by EjecutarCambiarLocalidad and the token read in the
             // constructor.
-            HttpResponseMessage postPdfResponse =
+            HttpResponseMessage configuracionResponse =
                 await ApiManager.GetConfiguracion(Utilidades.ObtenerDominio(), jwt);
 
-            var responseString = await postPdfResponse.Content.ReadAsStringAsync();
+            var responseString = await configuracionResponse.Content.ReadAsStringAsync();
 
-            if (postPdfResponse.IsSuccessStatusCode)
+            if (configuracionResponse.IsSuccessStatusCode)
             {
-                responseString = await postPdfResponse.Content.ReadAsStringAsync();
-                var response = responseString;
-                ConfigGeneral = await Task.Run(() => { return JsonConvert.DeserializeObject<ConfiguracionGeneral>(response); });
+                responseString = await configuracionResponse.Content.ReadAsStringAsync();
+                ConfigGeneral = await Task.Run(() => { return JsonConvert.DeserializeObject<ConfiguracionGeneral>(responseString); });
                 AjustesConfiguracion();
             }
             else
@@ -595,19 +591,17 @@ namespace CalvoLia.ViewModels
             // StreamContent reads sPdf from its current position, which ObtenerPaginas and
             // VistaPrevia leave at 0.
             StreamContent scontent = new StreamContent(sPdf);
-            String datos = nombreArchivo + extension;
-            String jw = jwt;
+            String nombre = nombreArchivo + extension;
 
-            HttpResponseMessage postPdfResponse = await ApiManager.PostPdf(scontent, datos, jw);
+            HttpResponseMessage postPdfResponse = await ApiManager.PostPdf(scontent, nombre, jwt);
 
 
             if (postPdfResponse.IsSuccessStatusCode)
             {
                 var responseString = await postPdfResponse.Content.ReadAsStringAsync();
-                var response = responseString;
                 archivo = await Task.Run(() =>
                 {
-                    return JsonConvert.DeserializeObject<Archivo>(response);
+                    return JsonConvert.DeserializeObject<Archivo>(responseString);
                 });
 
 
@@ -676,7 +670,6 @@ namespace CalvoLia.ViewModels
             if (postTrabajoResponse.IsSuccessStatusCode)
             {
                 var responseString = await postTrabajoResponse.Content.ReadAsStringAsync();
-                var response = responseString;
 
                 // The loading dialog opened in PostPdf is closed here on both branches, so
                 // PostTrabajo must only be called while it is showing.
@@ -684,7 +677,7 @@ namespace CalvoLia.ViewModels
 
                 TrabajoRecibido trabajoRecibido = await Task.Run(() =>
                 {
-                    return JsonConvert.DeserializeObject<TrabajoRecibido>(response);
+                    return JsonConvert.DeserializeObject<TrabajoRecibido>(responseString);
                 });
 
 
@@ -734,7 +727,7 @@ namespace CalvoLia.ViewModels
             // The incoming stream is rewound before and after copying so that the preview, the
             // Android file save and the upload each start reading at byte 0.
             sPdf.Seek(0, SeekOrigin.Begin);
-            String countStringg = null;
+            String contenidoPdf = null;
             sPdf2 = new MemoryStream();
             await sPdf.CopyToAsync(sPdf2);
             sPdf.Seek(0, SeekOrigin.Begin);
@@ -746,7 +739,7 @@ namespace CalvoLia.ViewModels
             {
                 try
                 {
-                    countStringg = reader.ReadToEnd();
+                    contenidoPdf = reader.ReadToEnd();
                 }
                 catch (Exception ex)
                 {
@@ -760,8 +753,8 @@ namespace CalvoLia.ViewModels
             // /Pages" tree nodes out of the count. A file with compressed object streams can yield
             // fewer matches than real pages, possibly zero, and every later range bound uses this
             // count.
-            Regex regexXX = new Regex("/Type\\s*/Page[^s]");
-            var matches = regexXX.Matches(countStringg);
+            Regex regexPaginas = new Regex("/Type\\s*/Page[^s]");
+            var matches = regexPaginas.Matches(contenidoPdf);
             // paginas must be set before OpcionesDefault, which copies it into pagFinal and the
             // "all pages" label; reversing the two calls leaves the range ending at the previous
             // count.

@@ -364,9 +364,7 @@ namespace CalvoLia.ViewModels
             {
 
                 var scanningService = DependencyService.Get<IQrScanningService>();
-                string? result = null;
-
-                result = await scanningService.ScanAsync();
+                string? result = await scanningService.ScanAsync();
                 // If the scan is cancelled or returns an empty string, nothing is sent.
                 if (result != null && result != "")
                 {
@@ -430,12 +428,10 @@ namespace CalvoLia.ViewModels
                 dominio = Utilidades.ObtenerDominio().Id
             };
 
-            System.Net.Http.HttpResponseMessage postPdfResponse;
-            postPdfResponse = await ApiManager.PostImprimir(infoImpresion, jwt);
-            if (postPdfResponse.IsSuccessStatusCode)
+            System.Net.Http.HttpResponseMessage imprimirResponse = await ApiManager.PostImprimir(infoImpresion, jwt);
+            if (imprimirResponse.IsSuccessStatusCode)
             {
-                var postPdfResult = await postPdfResponse.Content.ReadAsStringAsync();
-                var response = postPdfResult;
+                var response = await imprimirResponse.Content.ReadAsStringAsync();
                 TrabajosImpresos trabajosImpresos = await Task.Run(() => JsonConvert.DeserializeObject<TrabajosImpresos>(response));
 
                 // CerrarSesion is async void and is not awaited. The response flags below are
@@ -490,9 +486,7 @@ namespace CalvoLia.ViewModels
             {
 
                 var scanningService = DependencyService.Get<IQrScanningService>();
-                string? result = null;
-
-                result = await scanningService.ScanAsync();
+                string? result = await scanningService.ScanAsync();
                 if (result != null && result != "")
                 {
                     if (Uri.TryCreate(result, UriKind.Absolute, out var uri))
@@ -547,12 +541,10 @@ namespace CalvoLia.ViewModels
                 dominio = Utilidades.ObtenerDominio().Id
             };
 
-            System.Net.Http.HttpResponseMessage postPdfResponse;
-            postPdfResponse = await ApiManager.PostImprimir(infoImpresion, jwt);
-            if (postPdfResponse.IsSuccessStatusCode)
+            System.Net.Http.HttpResponseMessage imprimirResponse = await ApiManager.PostImprimir(infoImpresion, jwt);
+            if (imprimirResponse.IsSuccessStatusCode)
             {
-                var postPdfResult = await postPdfResponse.Content.ReadAsStringAsync();
-                var response = postPdfResult;
+                var response = await imprimirResponse.Content.ReadAsStringAsync();
                 TrabajosImpresos trabajosImpresos = await Task.Run(() => JsonConvert.DeserializeObject<TrabajosImpresos>(response));
 
                 if (trabajosImpresos.impresionCompletada)
@@ -590,11 +582,10 @@ namespace CalvoLia.ViewModels
                 trabajos = listaTrabajosImprimir,
                 dominio = Utilidades.ObtenerDominio().Id
             };
-            System.Net.Http.HttpResponseMessage postPdfResponse;
-            postPdfResponse = await ApiManager.PostEliminar(infoImpresion, jwt);
-            if (postPdfResponse.IsSuccessStatusCode)
+            System.Net.Http.HttpResponseMessage eliminarResponse = await ApiManager.PostEliminar(infoImpresion, jwt);
+            if (eliminarResponse.IsSuccessStatusCode)
             {
-                var postPdfResult = await postPdfResponse.Content.ReadAsStringAsync();
+                await eliminarResponse.Content.ReadAsStringAsync();
 
                 // The job list is reloaded after a successful delete.
                 _userDialogs.Toast(AppResources.Eliminado, TimeSpan.FromSeconds(3));
@@ -615,16 +606,11 @@ namespace CalvoLia.ViewModels
         /// </summary>
         public async Task GetConfiguracion(int reintentos = 1)
         {
-            var dom = new Dominio();
-
-            System.Net.Http.HttpResponseMessage postPdfResponse;
-            postPdfResponse = await ApiManager.GetConfiguracion(Utilidades.ObtenerDominio(), jwt);
-            var postPdfResult = await postPdfResponse.Content.ReadAsStringAsync();
-            var response = postPdfResult;
-            if (postPdfResponse.IsSuccessStatusCode)
+            System.Net.Http.HttpResponseMessage configuracionResponse = await ApiManager.GetConfiguracion(Utilidades.ObtenerDominio(), jwt);
+            var response = await configuracionResponse.Content.ReadAsStringAsync();
+            if (configuracionResponse.IsSuccessStatusCode)
             {
-                postPdfResult = await postPdfResponse.Content.ReadAsStringAsync();
-                response = postPdfResult;
+                response = await configuracionResponse.Content.ReadAsStringAsync();
                 ConfigGeneral = await Task.Run(() => JsonConvert.DeserializeObject<ConfiguracionGeneral>(response));
                 AjustesConfiguracion();
             }
@@ -768,13 +754,11 @@ namespace CalvoLia.ViewModels
         /// </summary>
         private async System.Threading.Tasks.Task GetTrabajos()
         {
-            System.Net.Http.HttpResponseMessage geTrabajos;
-            geTrabajos = await ApiManager.GetTrabajos(Utilidades.ObtenerDominio(), jwt);
-            if (geTrabajos.IsSuccessStatusCode)
+            System.Net.Http.HttpResponseMessage trabajosResponse = await ApiManager.GetTrabajos(Utilidades.ObtenerDominio(), jwt);
+            if (trabajosResponse.IsSuccessStatusCode)
             {
 
-                var postGetTrabajosResult = await geTrabajos.Content.ReadAsStringAsync();
-                var response = postGetTrabajosResult;
+                var response = await trabajosResponse.Content.ReadAsStringAsync();
                 ListaTrabajos listaTrabajos = await Task.Run(() => JsonConvert.DeserializeObject<ListaTrabajos>(response));
                 Trabajos = new ObservableCollection<Trabajo>(listaTrabajos.trabajos);
                 // Both branches read ConfigGeneral.bloqueoImpresion; a configuration that arrives
@@ -834,17 +818,15 @@ namespace CalvoLia.ViewModels
         }
         public async Task PostQrLogin()
         {
-            System.Net.Http.HttpResponseMessage postLoginResponse;
             var dom = new Dominio();
             // The location request is sent with the complete QR value saved in preferences as its
             // domain id.
             dom.Id = Preferences.Get("qrCompleto", "");
-            postLoginResponse = await ApiManager.PostQrLogin(dom);
+            System.Net.Http.HttpResponseMessage postLoginResponse = await ApiManager.PostQrLogin(dom);
             if (postLoginResponse.IsSuccessStatusCode)
             {
 
-                var postLoginResult = await postLoginResponse.Content.ReadAsStringAsync();
-                var response = postLoginResult;
+                var response = await postLoginResponse.Content.ReadAsStringAsync();
                 Localidades localidades = await Task.Run(() => JsonConvert.DeserializeObject<Localidades>(response));
                 Localidads = new ObservableCollection<Localidad>(localidades.lista);
                 if (Localidads.Count < 1)
@@ -1028,21 +1010,21 @@ namespace CalvoLia.ViewModels
             mostrarBtnAgregar = true;
             txtBtnAbrir = "+";
             mostrarBtnGrande = false;
-            var marc = Trabajos.Count;
-            if (marc == 1)
+            var numeroTrabajos = Trabajos.Count;
+            if (numeroTrabajos == 1)
             {
                 lblInfo = AppResources.UnTrabajoEspera;
             }
             else
             {
-                lblInfo = marc.ToString() + AppResources.TrabajosEspera;
+                lblInfo = numeroTrabajos.ToString() + AppResources.TrabajosEspera;
             }
             mostrarAyuda = false;
 
             // Each job's cost is added to the total and formatted with two decimals in the current
             // culture. For example, costs 1.5 and 2.25 give "1.50", "2.25" and the total "3.75".
             decimal total = 0;
-            for (int i = 0; i < marc; i++)
+            for (int i = 0; i < numeroTrabajos; i++)
             {
                 Trabajos[i].esSimplex = !Trabajos[i].esDuplex;
                 // Each job copies the page's pricing flag, so its value at this moment decides

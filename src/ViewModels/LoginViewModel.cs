@@ -91,16 +91,16 @@ namespace CalvoLia.ViewModels
 			{
 				// The check reads the stored domain itself through Result, so a missing domain also
 				// sends the user back to the QR screen.
-				var _ = SecureStorage.GetAsync("Dominio");
+				var dominioGuardado = SecureStorage.GetAsync("Dominio");
 				// -1 means no access mode has been stored yet, which sends the user back to the QR
 				// screen.
 				modoAcceso = Preferences.Get("modoAcceso", -1);
 
-				if (_.Result != null && modoAcceso != -1)
+				if (dominioGuardado.Result != null && modoAcceso != -1)
 				{					
 					// Result blocks the constructor until secure storage answers; a failed read
 					// surfaces in the check and is handled by the catch below.
-					dominio = _.Result;
+					dominio = dominioGuardado.Result;
 				}
 				else {
 					NavQrLogin(AppResources.PorFavorEscanee);					

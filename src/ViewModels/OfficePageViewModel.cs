@@ -108,10 +108,9 @@ namespace CalvoLia.ViewModels
 			streamArchivo.Seek(0, SeekOrigin.Begin);
 			var ArchivoOf = new StreamContent(streamArchivo);
 			// The name is sent with its extension, e.g. "informe" + ".docx" gives "informe.docx".
-			var Nom = nombreArchivo + extension;
-			var Tok = jwt;
+			var nombre = nombreArchivo + extension;
 
-			var PdfResponse = await ApiManager.PostOf(ArchivoOf, Nom, Tok);
+			var PdfResponse = await ApiManager.PostOf(ArchivoOf, nombre, jwt);
 			if (PdfResponse.IsSuccessStatusCode)
 			{
 				var response = await PdfResponse.Content.ReadAsStringAsync();

@@ -25,7 +25,7 @@ namespace CalvoLia.ViewModels
 	{
 		private readonly INavigationService _navigationService;
 
-		private Dominio _QrCompleto;
+		private Dominio _dominioCompleto;
 
 		private ObservableCollection<Localidad> _Localidads;		
 		private Localidad _localidadSeleccionada;
@@ -46,8 +46,8 @@ namespace CalvoLia.ViewModels
 
 		public Dominio dominioCompleto
 		{
-			get { return _QrCompleto; }
-			set { SetProperty(ref _QrCompleto, value); }
+			get { return _dominioCompleto; }
+			set { SetProperty(ref _dominioCompleto, value); }
 		}
 
 		public ObservableCollection<Localidad> Localidads
@@ -148,18 +148,17 @@ namespace CalvoLia.ViewModels
 			try {		
 				
 				var qrService = DependencyService.Get<IQrScanningService>();
-				String Scaner = null;
-				Scaner = await qrService.ScanAsync();
+				string result = await qrService.ScanAsync();
 				
 				// Only absolute http or https URLs are accepted; an empty or cancelled scan is
 				// ignored without a message.
-				if (Scaner != null && Scaner != "")
+				if (result != null && result != "")
                 {
 					Uri url;
-					if (Uri.TryCreate(Scaner, UriKind.Absolute, out url) &&
+					if (Uri.TryCreate(result, UriKind.Absolute, out url) &&
 						(url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps))
 					{
-						TxtQr = Scaner;
+						TxtQr = result;
 						EnviarQr();
 					}
 					else {

@@ -32,7 +32,7 @@ namespace CalvoLia.ViewModels
 
 		public QrViewModel()
 		{
-			ButtonCommand = new Command(OnButtomCommand);
+			ButtonCommand = new Command(OnButtonCommand);
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
@@ -45,7 +45,7 @@ namespace CalvoLia.ViewModels
 			}			
 		}
 
-		void OnButtomCommand()
+		void OnButtonCommand()
 		{			
 
 			var options = new MobileBarcodeScanningOptions();

@@ -13,11 +13,11 @@ namespace CalvoLia.ViewModels
         {
 			try
 			{
-				var _ = SecureStorage.GetAsync("token");	
+				var token = SecureStorage.GetAsync("token");	
 				// Tests the task, not the stored value; a missing key still reaches Result.
-				if (_ != null)
+				if (token != null)
 				{ 			
-				return (_.Result);
+				return (token.Result);
 				}
 				return null;
 			}
@@ -31,10 +31,10 @@ namespace CalvoLia.ViewModels
 		{
 			try
 			{
-				var _ = SecureStorage.GetAsync("llave");
-				if (_ != null)
+				var llave = SecureStorage.GetAsync("llave");
+				if (llave != null)
 				{
-					return (_.Result);
+					return (llave.Result);
 				}
 				return null;
 			}
@@ -52,11 +52,11 @@ namespace CalvoLia.ViewModels
 		{
 			try
 			{
-				var _ = SecureStorage.GetAsync("Dominio");
+				var dominio = SecureStorage.GetAsync("Dominio");
 				Dominio dom = new Dominio();
-				if (_ != null)
+				if (dominio != null)
 				{
-					dom.Id = (_.Result);
+					dom.Id = (dominio.Result);
 					return (dom);
 				}
 				return null;

@@ -17,10 +17,8 @@ namespace CalvoLia.Views
         {
             try
             {
-                var scanPage = DependencyService.Get<IQrScanningService>();
-                var res = scanPage;
-                string resultQr = null;
-                resultQr = await res.ScanAsync();
+                var qrService = DependencyService.Get<IQrScanningService>();
+                string resultQr = await qrService.ScanAsync();
 
                 // A null result leaves the entry untouched, so any earlier code stays in place.
                 if (resultQr != null)
