@@ -135,22 +135,22 @@ namespace CalvoLia.ViewModels
 		/// </summary>
 		public void mostrarModoAcceso()
 		{
-			if(modoAcceso == 0)
+			if(modoAcceso == (int)grModoAccesoCliente.Ninguno)
 				NavQrLogin(AppResources.UsoDeshabilitado);
-			else if(modoAcceso == 1)
+			else if(modoAcceso == (int)grModoAccesoCliente.PIN)
 			{
 				usuarioHabilitado = false;
 				txtUser = "";
 				tipoTeclado = "Telephone";
 				lblPass = "PIN";
 			}
-			else if(modoAcceso == 2)
+			else if(modoAcceso == (int)grModoAccesoCliente.UsuarioPIN)
 			{
 				usuarioHabilitado = true;
 				tipoTeclado = "Telephone";
 				lblPass = "PIN";
 			}
-			else if (modoAcceso == 3)
+			else if (modoAcceso == (int)grModoAccesoCliente.Usuario)
 			{
 				usuarioHabilitado = true;
 				tipoTeclado = "Default";

@@ -75,12 +75,12 @@ namespace CalvoLia.Server
         /// <summary>Mode 1: PIN alone; 2: user and PIN; 3: user and password; 0 or unknown location: nobody.</summary>
         public object Autenticar(Login login)
         {
-            var modo = LocalidadDe(login.Llave)?.modoAcceso ?? 0;
+            var modo = LocalidadDe(login.Llave)?.modoAcceso ?? (int)grModoAccesoCliente.Ninguno;
             var usuario = _datos.usuarios.FirstOrDefault(u => modo switch
             {
-                1 => u.pin == login.Password,
-                2 => u.usuario == login.Usuario && u.pin == login.Password,
-                3 => u.usuario == login.Usuario && u.password == login.Password,
+                (int)grModoAccesoCliente.PIN => u.pin == login.Password,
+                (int)grModoAccesoCliente.UsuarioPIN => u.usuario == login.Usuario && u.pin == login.Password,
+                (int)grModoAccesoCliente.Usuario => u.usuario == login.Usuario && u.password == login.Password,
                 _ => false,
             });
             if (usuario == null) return null;
@@ -105,9 +105,9 @@ namespace CalvoLia.Server
 
         bool Alcanza(Usuario u, List<Trabajo> trabajos) => u.sistemaCuotas switch
         {
-            1 => (u.saldoImagenNegro < 0 || trabajos.Where(t => !t.esColor).Sum(Imagenes) <= u.saldoImagenNegro)
+            (int)grSistemaCuotas.Contador => (u.saldoImagenNegro < 0 || trabajos.Where(t => !t.esColor).Sum(Imagenes) <= u.saldoImagenNegro)
                  && (u.saldoImagenColor < 0 || trabajos.Where(t => t.esColor).Sum(Imagenes) <= u.saldoImagenColor),
-            2 => u.saldoCosto == -99999 || trabajos.Sum(Costo) <= u.saldoCosto,
+            (int)grSistemaCuotas.Costo => u.saldoCosto == -99999 || trabajos.Sum(Costo) <= u.saldoCosto,
             _ => true,
         };
 
@@ -169,7 +169,7 @@ namespace CalvoLia.Server
         {
             var subida = new Subida { ruta = "subidas/" + Guid.NewGuid().ToString("N") + ".pdf", nombre = nombre, usuario = u.id, datos = datos, protegido = Encoding.Latin1.GetString(datos).Contains("/Encrypt") };
             lock (_cerrojo) _subidas[subida.ruta] = subida;
-            return new { Ruta = subida.ruta, Nombre = nombre, Usuario = u.id, Dominio = (string)null, Tipo = 1 };
+            return new { Ruta = subida.ruta, Nombre = nombre, Usuario = u.id, Dominio = (string)null, Tipo = (int)grTipoArchivo.PDF };
         }
 
         /// <summary>The conversion: a one-page PDF that names the document.</summary>
@@ -222,9 +222,9 @@ namespace CalvoLia.Server
                 if (elegidos.Count == 0 || u.bloqueoImpresion || !Alcanza(u, impresos)) return new { errorImpresion = true };
                 foreach (var t in elegidos) _datos.trabajos.Remove(t);
                 _datos.trabajos.AddRange(impresos);
-                if (u.sistemaCuotas == 1 && u.saldoImagenNegro >= 0) u.saldoImagenNegro -= impresos.Where(t => !t.esColor).Sum(Imagenes);
-                if (u.sistemaCuotas == 1 && u.saldoImagenColor >= 0) u.saldoImagenColor -= impresos.Where(t => t.esColor).Sum(Imagenes);
-                if (u.sistemaCuotas == 2 && u.saldoCosto != -99999) u.saldoCosto -= impresos.Sum(Costo);
+                if (u.sistemaCuotas == (int)grSistemaCuotas.Contador && u.saldoImagenNegro >= 0) u.saldoImagenNegro -= impresos.Where(t => !t.esColor).Sum(Imagenes);
+                if (u.sistemaCuotas == (int)grSistemaCuotas.Contador && u.saldoImagenColor >= 0) u.saldoImagenColor -= impresos.Where(t => t.esColor).Sum(Imagenes);
+                if (u.sistemaCuotas == (int)grSistemaCuotas.Costo && u.saldoCosto != -99999) u.saldoCosto -= impresos.Sum(Costo);
                 return new { impresionCompletada = true };
             }
         }
